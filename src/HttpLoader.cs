@@ -232,10 +232,11 @@ public class HttpLoader
     {
         WebRequest request = WebRequest.Create(szUrl);
         WebResponse oRes = request.GetResponse();
+        // Read before Close: the response object is disposed once closed.
+        int length = (int)oRes.ContentLength;
         oRes.Close();
 
-        // ContentLength comes from the response headers, so it stays readable after Close.
-        return (int)oRes.ContentLength;
+        return length;
     }
 
     public string GetFileName(string szUrl)
