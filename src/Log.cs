@@ -140,6 +140,7 @@ public static class Log
                 }
                 _sw.Close();
                 _sw.Dispose();
+                _sw = null;
             }
             finally
             {
@@ -156,8 +157,6 @@ public static class Log
             {
                 System.Threading.Monitor.Exit(m_dataObj);
             }
-
-            _sw = null;
         }
     }
 
@@ -321,6 +320,11 @@ public static class Log
         System.Threading.Monitor.Enter(m_ioObj);
         try
         {
+            // A batch queued just before Close finds the writer gone: Close wrote the waiting lines.
+            if (_sw == null)
+            {
+                return;
+            }
             for (int i = 0; i < DataQueueCount; ++i)
             {
                 // The builders are already back on the free list, so a concurrent DoLog may reuse

@@ -100,6 +100,7 @@ public sealed class Host : IDisposable
         PlayerLoop.Reset();
         SetStatic(typeof(Log), "_hasStop", false);
         SetStatic(typeof(Log), "_init", false);
+        SetStatic(typeof(Log), "m_isWritingFile", false);
         SetStatic(typeof(UpdateManager), "s_instance", null);
         SetStatic(typeof(HttpLoader), "s_instance", null);
         SetStatic(typeof(TinyUIManager), "_instance", null);
