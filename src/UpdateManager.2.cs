@@ -692,17 +692,36 @@ public class UpdateManager
 		
 		_apkDownloadPath = MobileUtil.DataPath + _currApkName;
 
-        _needUpdaeAPK = false;
+        bool updateApk = CompareVersion(_serverApkVersion, _internalApkVersion) > 0;
+
+        _needUpdaeAPK = updateApk;
 		
 		if(File.Exists(_apkDownloadPath))
 		{
 			File.Delete(_apkDownloadPath);
 		}
 
+        if (updateApk)
+        {
+            if (callback != null)
+            {
+                callback.Invoke(EUpdateStatus.eUpdateAPK, 0, null);
+            }
+
+            TinyUIManager.Instance.ShowMessageBox((UIEventListener.VoidDelegate)OnUpdateAPK, (UIEventListener.VoidDelegate)OnCancel, StringTable.STR_39);
+
+            while (_needUpdaeAPK && !_updateError)
+            {
+                yield return new WaitForEndOfFrame();
+            }
+
+            HaveUpdated = !_updateError;
+        }
+
         Log.Write(LogLevel.INFO, "serverApkVersion:{0}, internalApkVersion:{1}, serverAssetVersion:{2}, sdcardAssetVersion:{3}, internalAssetVersion:{4}",
             _serverApkVersion, _internalApkVersion, _serverAssetVersion, _sdcardAssetVersion, _internalAssetVersion);
 
-        _needUpdateAsset = CompareVersion(_serverAssetVersion, _sdcardAssetVersion) > 0
+        _needUpdateAsset = !updateApk && CompareVersion(_serverAssetVersion, _sdcardAssetVersion) > 0
             && CompareVersion(_serverAssetVersion, _internalAssetVersion) > 0;
 
             if (_needUpdateAsset)
