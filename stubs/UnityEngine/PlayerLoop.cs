@@ -39,7 +39,7 @@ namespace UnityEngine
         private static readonly Dictionary<(Type, string), MethodInfo> s_methods = new Dictionary<(Type, string), MethodInfo>();
         private static bool s_quitRequested;
 
-        public static int frameCount { get; private set; }
+        private static int frameCount;
 
         public static bool HasQuit { get; private set; }
 
