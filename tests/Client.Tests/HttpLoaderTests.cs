@@ -85,6 +85,8 @@ public class HttpLoaderTests : IDisposable
 
         loader.Download(queue, Record);
         Assert.Equal(new[] { "HS_COMPLETED cached.bin 12", "HS_NOFILE missing.bin 0" }, Reports(2));
+        Assert.DoesNotContain("/cached.bin", _host.Output);
+        Assert.Contains("GET /missing.bin 404", _host.Output);
         for (int i = 0; i < 100 && loader.Working; i++)
         {
             Thread.Sleep(20);
