@@ -123,7 +123,7 @@ public static class Program
     }
 
     /// <summary>The repo's Assets folder, found above the working folder or the program.</summary>
-    private static string FindAssets()
+    public static string FindAssets()
     {
         foreach (string start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
         {

@@ -156,9 +156,10 @@ public static class ResourceServer
         }
         string authUrl = config["U8_AUTH_URL"];
         Publish(root, authUrl, config["newgame_spid"], apkVersion, assetVersion, apkVersion != shippedApk);
-        Serve(root, new Uri(authUrl).Port, rate);
+        int port = new Uri(authUrl).Port;
+        Serve(root, port, rate);
         Console.WriteLine("Resource server on http://127.0.0.1:{0}/ (apkVersion {1}, assetVersion {2}), files in {3}; Ctrl+C stops it.",
-            new Uri(authUrl).Port, apkVersion, assetVersion, root);
+            port, apkVersion, assetVersion, root);
         Thread.Sleep(Timeout.Infinite);
         return 0;
     }

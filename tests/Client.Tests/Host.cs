@@ -26,7 +26,7 @@ public sealed class Host : IDisposable
     public Host(RuntimePlatform platform = RuntimePlatform.WindowsEditor, string persistent = null)
     {
         Persistent = persistent ?? Path.Combine(Dir, "persistent");
-        CopyDir(Path.Combine(RepoAssets(), "StreamingAssets"), Path.Combine(Dir, "Assets", "StreamingAssets"));
+        CopyDir(Path.Combine(Program.FindAssets(), "StreamingAssets"), Path.Combine(Dir, "Assets", "StreamingAssets"));
         WriteConfig("U8_AUTH_URL=" + AuthUrl + "\nnewgame_spid=1001\n");
         Reset();
         Application.platform = platform;
@@ -129,18 +129,6 @@ public sealed class Host : IDisposable
         int port = ((IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
         return port;
-    }
-
-    public static string RepoAssets()
-    {
-        for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-        {
-            if (Directory.Exists(Path.Combine(dir.FullName, "Assets", "StreamingAssets")))
-            {
-                return Path.Combine(dir.FullName, "Assets");
-            }
-        }
-        throw new DirectoryNotFoundException("Assets");
     }
 
     private static void CopyDir(string from, string to)
