@@ -288,8 +288,9 @@ public static class Log
     static void Logging(object nullArgs)
     {
         // Set on the pool thread, not before queuing, so two batches can be queued close together;
-        // the io lock keeps their writes apart.
+        // the io lock keeps them apart from the copy until their builders are back on the free list.
         m_isWritingFile = true;
+        System.Threading.Monitor.Enter(m_ioObj);
         System.Threading.Monitor.Enter(m_dataObj);
         try
         {
@@ -300,24 +301,18 @@ public static class Log
                 m_processQueue = new StringBuilder[ElemCount];
             }
 
-            // Copies the pending lines and returns their builders to the free list under the data
-            // lock, so new logging only waits for this copy, not for the file write.
+            // Copies the pending lines under the data lock, so new logging only waits for this
+            // copy, not for the file write.
             m_waitWriteList.CopyTo(m_processQueue, 0);
             DataQueueCount = m_waitWriteList.Count;
 
             m_waitWriteList.Clear();
-            for (int i = 0; i < DataQueueCount; ++i)
-            {
-                StringBuilder info = m_processQueue[i];
-                m_freeList.Enqueue(info);
-            }
         }
         finally
         {
             System.Threading.Monitor.Exit(m_dataObj);
         }
 
-        System.Threading.Monitor.Enter(m_ioObj);
         try
         {
             // A batch queued just before Close finds the writer gone: Close wrote the waiting lines.
@@ -327,11 +322,23 @@ public static class Log
             }
             for (int i = 0; i < DataQueueCount; ++i)
             {
-                // The builders are already back on the free list, so a concurrent DoLog may reuse
-                // one while it is being written.
                 _sw.WriteLine(m_processQueue[i]);
             }
             _sw.Flush();
+
+            // Only written builders go back to the free list, so DoLog never reuses one being written.
+            System.Threading.Monitor.Enter(m_dataObj);
+            try
+            {
+                for (int i = 0; i < DataQueueCount; ++i)
+                {
+                    m_freeList.Enqueue(m_processQueue[i]);
+                }
+            }
+            finally
+            {
+                System.Threading.Monitor.Exit(m_dataObj);
+            }
         }
         finally
         {

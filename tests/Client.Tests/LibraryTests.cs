@@ -8,9 +8,14 @@ using Xunit;
 
 public class LibraryTests
 {
+    private static string LogFile(Host host)
+    {
+        return Path.Combine(host.Persistent, "logs", DateTime.Now.ToString("yyyy-MM-dd") + ".txt");
+    }
+
     private static string[] LogLines(Host host)
     {
-        string file = Path.Combine(host.Persistent, "logs", DateTime.Now.ToString("yyyy-MM-dd") + ".txt");
+        string file = LogFile(host);
         if (!File.Exists(file))
         {
             return new string[0];
@@ -61,6 +66,35 @@ public class LibraryTests
             Assert.EndsWith("[Info]:last", LogLines(host).Last());
             Assert.DoesNotContain(LogLines(host), l => l.Contains("debug line") || l.Contains("warn line"));
             Assert.DoesNotContain("line 1", host.Output);
+        }
+    }
+
+    [Fact]
+    public void LogFromTwoThreadsWritesEachLineOnceAndWhole()
+    {
+        using (Host host = new Host(RuntimePlatform.WindowsPlayer))
+        {
+            // Long lines take longer to write than to log, so batches are written while both
+            // threads go on logging; not every round meets the fault, so there are several.
+            string padding = new string('x', 10000);
+            for (int round = 0; round < 8; round++)
+            {
+                Thread[] threads = Enumerable.Range(0, 2).Select(t => new Thread(() =>
+                {
+                    for (int i = 0; i < 1000; i++)
+                    {
+                        Log.Write(LogLevel.INFO, "thread {0} entry {1} {2}", t, i, padding);
+                    }
+                })).ToArray();
+                Array.ForEach(threads, t => t.Start());
+                Array.ForEach(threads, t => t.Join());
+                Thread.Sleep(50);
+                Log.Close();
+                IEnumerable<string> expected = Enumerable.Range(0, 2000).Select(n => "thread " + n / 1000 + " entry " + n % 1000 + " " + padding);
+                Assert.Equal(expected.OrderBy(l => l), LogLines(host).Select(l => l.Substring(l.IndexOf("[Info]:") + 7)).OrderBy(l => l));
+                File.Delete(LogFile(host));
+                Host.Reset();
+            }
         }
     }
 
