@@ -134,13 +134,13 @@ public class HttpLoader
         catch (Exception ex)
         {
             curState = ELoadState.HS_FAILURE;
+            _working = false;
             Log.Write(LogLevel.ERROR, ex.Message);
         }
         finally
         {
-            // These run on the calling thread right after queuing, so they can happen before the
-            // worker sets the same flags.
-            _working = false;
+            // Runs on the calling thread right after queuing, so it can happen before the worker
+            // sets the same flag; _working is left to the worker.
             _workThreadHasStart = true;
         }
 
@@ -275,8 +275,10 @@ public class HttpLoader
             // address still throws from the Uri constructor.
             request.Timeout = 1000;
             //****此处可以得到请求的返回状态
-            HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-            return response.StatusCode == HttpStatusCode.OK;
+            using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+            {
+                return response.StatusCode == HttpStatusCode.OK;
+            }
         }
         catch (WebException)
         {
@@ -350,6 +352,8 @@ public class HttpLoader
         Stream s = client.OpenRead(task._url);
         if (!s.CanRead)
         {
+            s.Close();
+            client.Dispose();
             onCallback(ELoadState.HS_FAILURE, task._url, savePath, 0, 0, totalLen, task._checksum);
             return ELoadState.HS_FAILURE;
         }
@@ -375,6 +379,7 @@ public class HttpLoader
         {
             if (_shouldStop)
             {
+                s.Close();
                 stream.Close();
                 client.Dispose();
                 return ELoadState.HS_TIMEOUT;
@@ -385,6 +390,7 @@ public class HttpLoader
                 // has closed for _timeout seconds, not after the total transfer time.
                 if (Environment.TickCount - prevTick > task._timeout * 1000)
                 {
+                    s.Close();
                     stream.Close();
                     client.Dispose();
                     System.IO.File.Delete(savePath);
@@ -395,12 +401,15 @@ public class HttpLoader
             readCount = s.Read(buffer, bytesPos, buffer.Length - bytesPos);
             if (readCount == 0)
             {
-                // While bytes are still expected, an empty read waits 5 ms and tries again instead
-                // of ending the download.
+                // The stream has ended; ending it short of the length fails the download.
                 if (totalReadCnt < totalLen)
                 {
-                    Thread.Sleep(5);
-                    continue;
+                    s.Close();
+                    stream.Close();
+                    client.Dispose();
+                    System.IO.File.Delete(savePath);
+                    onCallback(ELoadState.HS_FAILURE, task._url, savePath, 0, 0, totalLen, task._checksum);
+                    return ELoadState.HS_FAILURE;
                 }
                 break;
             }
@@ -422,6 +431,7 @@ public class HttpLoader
         } while (totalReadCnt < totalLen);
         stream.Flush();
         stream.Close();
+        s.Close();
         client.Dispose();
 
         // When the transfer ends before the first 500 ms window, the speed falls back to the
@@ -517,6 +527,10 @@ public class HttpLoader
             // attempts.
             if (response == null || response.StatusCode != HttpStatusCode.OK || response.ContentLength <= 0)
             {
+                if (ret != null)
+                {
+                    ret.Close();
+                }
                 tryCount++;
                 Log.Write(LogLevel.ERROR, "Http download:{0}, try count:{1}:", task._url, tryCount);
                 Thread.Sleep(200);
@@ -640,7 +654,7 @@ public class HttpLoader
 
         byte[] tempLine = Encoding.ASCII.GetBytes("\r\n--" + boundary + "\r\n");
         string str = "Content-Disposition: form-data; name=\"{0}\";filename=\"{1}\"\r\n" +
-            " Content-Type: application/octet-stream\r\n\r\n";
+            "Content-Type: application/octet-stream\r\n\r\n";
         // The filename field carries the full local path of the uploaded file.
         string fileHeader = string.Format(str, "file", saveFile);
         byte[] fileHeaderBytes = Encoding.UTF8.GetBytes(fileHeader);
@@ -671,7 +685,8 @@ public class HttpLoader
         {
             if (_shouldStop)
             {
-                requestStream.Close();
+                // Aborted, as the body is short of the declared length and cannot be closed.
+                request.Abort();
                 fs.Close();
                 return ELoadState.HS_TIMEOUT;
             }
@@ -679,7 +694,7 @@ public class HttpLoader
             {
                 if (Environment.TickCount - prevTick > task._timeout * 1000)
                 {
-                    requestStream.Close();
+                    request.Abort();
                     fs.Close();
                     onCallback(ELoadState.HS_TIMEOUT, task._url, saveFile, 0, 0, 0, task._checksum);
                     return ELoadState.HS_TIMEOUT;
@@ -711,6 +726,18 @@ public class HttpLoader
         requestStream.Write(tempLine, 0, tempLine.Length);
         requestStream.Close();
         fs.Close();
+
+        // The response tells whether the server took the file.
+        try
+        {
+            request.GetResponse().Close();
+        }
+        catch (WebException ex)
+        {
+            Log.Write(LogLevel.ERROR, ex.Message);
+            onCallback(ELoadState.HS_FAILURE, task._url, saveFile, 0, 0, (int)fileLength, task._checksum);
+            return ELoadState.HS_FAILURE;
+        }
 
         // processBytes holds only the bytes since the last report, and the same times-100 fallback
         // applies when no report was made.

@@ -38,7 +38,7 @@ public class MobileUtil
             string streamingassets = string.Empty;
             if (Application.platform == RuntimePlatform.Android)
             {
-                streamingassets = "jar:file:///" + Application.dataPath + "/!/assets/";
+                streamingassets = "jar:file://" + Application.dataPath + "!/assets/";
             }
             else if (Application.platform == RuntimePlatform.IPhonePlayer)
             {
@@ -260,6 +260,7 @@ public class MobileUtil
         string dataPath = MobileUtil.DataPath + relaPath;
         EnsureFolder(dataPath);
         FileStream fs = File.OpenWrite(dataPath);
+        fs.SetLength(0);
         fs.Write(bytes, 0, bytes.Length);
         fs.Close();
         fs.Dispose();

@@ -88,7 +88,8 @@ public class ModuleLoader : MonoBehaviour
             }
         }
 
-        if (allFailure)
+        // Also when the main module's bundle loaded but its components could not be attached.
+        if (allFailure || !_loadModule)
         {
             OnDefault();
         }

@@ -832,7 +832,11 @@ public class UpdateManager
 				if(md5CheckSum != _serverVersionMD5)
 				{
 					Log.Write(LogLevel.INFO, "update version checksum is error !!! {0}", md5CheckSum);
-					callback.Invoke(EUpdateStatus.eUpdateFailure, 0, null);
+					serverManifestRequest.Dispose();
+					if (callback != null)
+					{
+						callback.Invoke(EUpdateStatus.eUpdateFailure, 0, null);
+					}
 					
 					yield break;
 				}
@@ -841,6 +845,8 @@ public class UpdateManager
 				
 				if(sertxt == null)
 				{
+					serverManifestRequest.assetBundle.Unload(false);
+					serverManifestRequest.Dispose();
 					yield break;					
 				}
 				
@@ -973,7 +979,7 @@ public class UpdateManager
                         MobileUtil.WriteByteFile(AssetMasterFile, serverManifestRequest.bytes);
                         MobileUtil.WriteStringFile(VersionFile, m_serverVersion.ToString());                     
 
-                        GameEntry.Instance().CurrAssetVersion = _sdcardAssetVersion;     
+                        GameEntry.Instance().CurrAssetVersion = _serverAssetVersion;     
 							
 						_sdcardAssetVersion = _serverAssetVersion;
                         

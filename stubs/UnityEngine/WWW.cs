@@ -84,8 +84,17 @@ namespace UnityEngine
                 }
                 else if (url.StartsWith("jar:file:"))
                 {
-                    int assets = url.IndexOf("/!/assets/");
-                    ReadFile(LocalPath(url.Substring(4, assets - 4)) + "/StreamingAssets/" + url.Substring(assets + 10));
+                    // jar:file://<package>!/assets/<path>; the package is a file, so it ends in no slash.
+                    int assets = url.IndexOf("!/assets/");
+                    string package = url.Substring(4, assets - 4);
+                    if (package.EndsWith("/"))
+                    {
+                        _error = "Cannot open package " + package;
+                    }
+                    else
+                    {
+                        ReadFile(LocalPath(package) + "/StreamingAssets/" + url.Substring(assets + 9));
+                    }
                 }
                 else if (url.StartsWith("file:"))
                 {

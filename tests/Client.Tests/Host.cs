@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
 using UnityEngine;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -120,6 +121,30 @@ public sealed class Host : IDisposable
     public static void SetStatic(Type type, string field, object value)
     {
         type.GetField(field, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).SetValue(null, value);
+    }
+
+    /// <summary>Answers the requests on 127.0.0.1:port in turn, one handler each.</summary>
+    public static HttpListener Answer(int port, params Action<HttpListenerContext>[] handlers)
+    {
+        HttpListener listener = new HttpListener();
+        listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+        listener.Start();
+        new Thread(() =>
+        {
+            foreach (Action<HttpListenerContext> handler in handlers)
+            {
+                try
+                {
+                    HttpListenerContext context = listener.GetContext();
+                    handler(context);
+                    context.Response.Close();
+                }
+                catch (Exception)
+                {
+                }
+            }
+        }) { IsBackground = true }.Start();
+        return listener;
     }
 
     public static int FreePort()

@@ -111,25 +111,41 @@ public class HttpLoaderTests : IDisposable
     }
 
     [Fact]
+    public void SingleDownloadFailsWhenTheStreamEndsShortOfTheSizedLength()
+    {
+        _host.Server = Host.Answer(_host.Port, c => Send(c, new byte[6000]), c => Send(c, new byte[10]));
+        HttpTask task = new HttpTask(Url("big.bin"), "big.bin", 0);
+        task._timeout = 0;
+
+        new HttpLoader().Download(task, Record);
+        Assert.Equal(new[] { "HS_FAILURE big.bin 6000" }, Reports(1));
+        Assert.False(File.Exists(MobileUtil.DataPath + "big.bin"));
+    }
+
+    private static void Send(HttpListenerContext context, byte[] body)
+    {
+        context.Response.ContentLength64 = body.Length;
+        context.Response.OutputStream.Write(body, 0, body.Length);
+    }
+
+    [Fact]
     public void UploadPostsTheFileAsMultipartWithItsComputedLength()
     {
         byte[] body = null;
         string contentType = null;
         long declared = 0;
-        HttpListener listener = new HttpListener();
-        listener.Prefixes.Add(Url(""));
-        listener.Start();
-        _host.Server = listener;
-        new Thread(() =>
+        _host.Server = Host.Answer(_host.Port, context =>
         {
-            HttpListenerContext context = listener.GetContext();
             MemoryStream received = new MemoryStream();
             context.Request.InputStream.CopyTo(received);
             declared = context.Request.ContentLength64;
             contentType = context.Request.ContentType;
             body = received.ToArray();
-            context.Response.Close();
-        }) { IsBackground = true }.Start();
+        }, context =>
+        {
+            context.Request.InputStream.CopyTo(Stream.Null);
+            context.Response.StatusCode = 500;
+        });
         Directory.CreateDirectory(MobileUtil.DataPath);
         byte[] file = Enumerable.Range(0, 5000).Select(i => (byte)(i * 7)).ToArray();
         File.WriteAllBytes(MobileUtil.DataPath + "up.bin", file);
@@ -145,10 +161,13 @@ public class HttpLoaderTests : IDisposable
         Assert.Equal(body.Length, declared);
         string text = Encoding.Latin1.GetString(body);
         int start = text.IndexOf("\r\n\r\n") + 4;
-        Assert.StartsWith("\r\n--" + boundary + "\r\n", text);
+        Assert.StartsWith("\r\n--" + boundary + "\r\nContent-Disposition: form-data; name=\"file\";filename=\"" + MobileUtil.DataPath + "up.bin\"\r\nContent-Type: application/octet-stream\r\n\r\n", text);
         Assert.EndsWith("\r\n--" + boundary + "--\r\n", text);
         Assert.Equal(file, body.Skip(start).Take(file.Length).ToArray());
         Assert.Equal(body.Length, start + file.Length + boundary.Length + 8);
+
+        new HttpLoader().Upload(new HttpTask(Url("upload"), "up.bin", 0), Record);
+        Assert.Equal("HS_FAILURE upload 5000", Reports(2)[1]);
     }
 
     [Fact]

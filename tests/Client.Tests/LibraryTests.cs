@@ -195,6 +195,7 @@ public class LibraryTests
             MobileUtil.WriteStringFile("a/lines.txt", new List<string> { "one" });
             MobileUtil.WriteStringFile("a/lines.txt", new List<string> { "two" });
             Assert.Equal(new[] { "one", "two" }, File.ReadAllLines(MobileUtil.DataPath + "a/lines.txt"));
+            MobileUtil.WriteByteFile("a/b/bytes.bin", new byte[4096]);
             MobileUtil.WriteByteFile("a/b/bytes.bin", new byte[2048]);
             Assert.Equal(2048, MobileUtil.ReadFile(MobileUtil.DataPath + "a/b/bytes.bin").Length);
             Assert.Null(MobileUtil.ReadFile(MobileUtil.DataPath + "none.bin"));
