@@ -53,11 +53,11 @@ public class GameEntry : USingleton<GameEntry>
 
     public static readonly float StandardorthographicSize = 270;
     /// <summary>
-    /// Static initialisers run in textual order, so StandardSize is still default here and this
-    /// rate is 0/0, not 960/540.
+    /// Static initialisers run in textual order, so StandardSize comes first and this rate is
+    /// 960/540.
     /// </summary>
-    public static float StandardRate = StandardSize.x / StandardSize.y;
     public static Vector2 StandardSize = new Vector2(960f,540f);
+    public static float StandardRate = StandardSize.x / StandardSize.y;
     public static readonly int DesignWidth = 960;
     public static readonly int DesignHeight = 540;
     public static readonly int CustomWidth = 1280;
@@ -89,13 +89,12 @@ public class GameEntry : USingleton<GameEntry>
     static int _realScreenHeight = 0;
 
     /// <summary>
-    /// Read once when the class initialises, so a later Screen.SetResolution does not change these
-    /// ratios.
+    /// Read at each use, so they follow a later Screen.SetResolution.
     /// </summary>
-    static readonly float _widthScale = Convert.ToSingle(Screen.width) / DesignWidth;
-    static readonly float _heightScale = Convert.ToSingle(Screen.height) / DesignHeight;
+    static float _widthScale { get { return Convert.ToSingle(Screen.width) / DesignWidth; } }
+    static float _heightScale { get { return Convert.ToSingle(Screen.height) / DesignHeight; } }
 
-    void Start()
+    System.Collections.IEnumerator Start()
     {
         Log.Write(LogLevel.INFO, "Startup {0}: V{1}", GameName, GameVersion);
 
@@ -126,11 +125,12 @@ public class GameEntry : USingleton<GameEntry>
         else
         {
             // A 1080-pixel-high screen narrower than 1920 is dropped to 1280x720 windowed before
-            // the camera is fitted.
+            // the camera is fitted, which waits for the switch at the next frame.
             if (Screen.height == 1080 && Screen.width < 1920)
             {
                 Log.Write(LogLevel.INFO, "SetResolution {0}:{1} from {2}:{3}", CustomWidth, CustomHeight, Screen.width, Screen.height);
                 Screen.SetResolution(CustomWidth, CustomHeight, false);
+                yield return null;
             }
             AdaptiveUICamera(false);
         }
@@ -365,9 +365,9 @@ public class GameEntry : USingleton<GameEntry>
         {
             if (Application.platform == RuntimePlatform.Android)
             {
-                // GetKey holds true every frame the key is down, so the prompt is requested
-                // repeatedly while held.
-                if (Input.GetKey(KeyCode.Escape))
+                // GetKeyDown is true only in the frame the key goes down, so the prompt is
+                // requested once a press.
+                if (Input.GetKeyDown(KeyCode.Escape))
                 {
                     UIEventListener.VoidDelegate ok = OnExit;
                     tinyUI.ShowMessageBox(ok, null, StringTable.STR_72);
@@ -413,14 +413,13 @@ public class GameEntry : USingleton<GameEntry>
 
         if (HotUpdate && _updateState != EUpdateStatus.eUpdateFinish)
         {
-            // wait for save updated file to PersistentDataPath thread finish
+            // wait for save updated file to PersistentDataPath thread finish: the stop ends each
+            // transfer at its next check. A second at most, so a thread that died cannot hold the quit.
             HttpLoader.Instance.Stop();
-            // The break ends the loop after one 50 ms sleep, so quitting waits at most once for
-            // the writer thread.
-            while (HttpLoader.Instance.Working)
+            int waitCount = 0;
+            while (HttpLoader.Instance.Working && waitCount++ < 20)
             {
                 Thread.Sleep(50);
-                break;
             }
         }
 

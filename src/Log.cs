@@ -129,8 +129,9 @@ public static class Log
         if (_sw != null)
         {
             // Takes the io lock so no pool write runs while the remaining lines are flushed and
-            // the writer closed.
+            // the writer closed, and the data lock so no line is queued while they are drained.
             System.Threading.Monitor.Enter(m_ioObj);
+            System.Threading.Monitor.Enter(m_dataObj);
             try
             {
                 while (m_waitWriteList.Count > 0)
@@ -144,6 +145,7 @@ public static class Log
             }
             finally
             {
+                System.Threading.Monitor.Exit(m_dataObj);
                 System.Threading.Monitor.Exit(m_ioObj);
             }
 
@@ -280,6 +282,9 @@ public static class Log
                     break;
                 case LogLevel.DEBUG:
                     UnityEngine.Debug.Log(message);
+                    break;
+                case LogLevel.CRITICAL:
+                    UnityEngine.Debug.LogError(message);
                     break;
             }
         }

@@ -81,6 +81,7 @@ public class MeshText : UIWidget {
         set {
             if (mMat != value) {
                 RemoveFromPanel();
+                mMat = value;
                 MarkAsChanged();
 
             }

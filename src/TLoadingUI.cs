@@ -44,9 +44,11 @@ public class TLoadingUI : MonoBehaviour
 
         if(www.error != null)
         {
+            www.Dispose();
             yield break;
         }
         Texture2D tex = www.texture;
+        www.Dispose();
 
         if(tex != null)
         {
@@ -68,6 +70,7 @@ public class TLoadingUI : MonoBehaviour
     public void Show()
     {
         gameObject.SetActive(true);
+        LabelProgress.gameObject.SetActive(true);
     }
 
     public void Hide()

@@ -21,6 +21,8 @@ public class TWaitTip : MonoBehaviour {
         this.gameObject.SetActive(true);
         onEventReadTip  = callback;
         m_startTime = Time.realtimeSinceStartup;
+		CancelInvoke("PlayAnimation");
+		CancelInvoke("CheckAnimTime");
 		InvokeRepeating("PlayAnimation",0,0.1f);
         if (interval > 0)
         {
@@ -41,9 +43,8 @@ public class TWaitTip : MonoBehaviour {
 
     private void CheckAnimTime()
     {
-        // The cast drops fractions: an interval of 2.7 hides once more than 2 seconds have passed,
-        // checked about once a second.
-        if (Time.realtimeSinceStartup - m_startTime > (long)m_interval)
+        // Checked about once a second: an interval of 2.7 hides at the first check after 2.7 seconds.
+        if (Time.realtimeSinceStartup - m_startTime > m_interval)
         {
             Hide();
             if (null != onEventReadTip)

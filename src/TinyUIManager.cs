@@ -139,6 +139,18 @@ public class TinyUIManager : MonoBehaviour {
 
         if (!OnLoadStartupAsset(_www.assetBundle))
         {
+            // The screens the first bundle built are built again from the fallback copy.
+            foreach (GameObject built in new GameObject[] { _loadingGO, _waittipGO, _messageboxGO, _messageboxNoGO })
+            {
+                if (null != built)
+                {
+                    Destroy(built);
+                }
+            }
+            if (null != _www.assetBundle)
+            {
+                _www.assetBundle.Unload(false);
+            }
             _www.Dispose();
             _www = null;
             startURL = MobileUtil.StreamingAssets + StartupAsset;
@@ -261,7 +273,8 @@ public class TinyUIManager : MonoBehaviour {
         Startup = true;
         Working = true;
 
-   // The bundle is handed to UpdateManager on success and failure alike. Nothing here unloads it.
+   // The bundle is handed to UpdateManager on success and failure alike. Nothing here unloads it;
+   // _LoadStartupAsset unloads a failed one before the fallback load.
    _End:
         UpdateManager.Instance.LoadingUiAb = ab;
         // True if this or an earlier load built all four screens.

@@ -28,6 +28,9 @@ public class UIEffectQueue : MonoBehaviour {
 			if(queue > 0)
 				r.sharedMaterial.renderQueue = queue;
 		}
+		// Until the widget has a draw call there is no queue to follow, so runOnce waits for it.
+		else
+			return;
 		
 		// In edit mode it keeps running even with runOnce set, so the order tracks widget changes.
 		if(this.runOnce && Application.isPlaying)

@@ -93,16 +93,28 @@ namespace UnityEngine
 
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
 
+        internal static (int width, int height)? pending;
+
+        /// <summary>As in the engine, the switch happens when the current frame is finished.</summary>
         public static void SetResolution(int width, int height, bool fullscreen)
         {
-            Screen.width = width;
-            Screen.height = height;
+            pending = (width, height);
+        }
+
+        internal static void EndFrame()
+        {
+            if (pending.HasValue)
+            {
+                (width, height) = pending.Value;
+                pending = null;
+            }
         }
     }
 
     public static class Input
     {
         internal static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
+        internal static readonly HashSet<KeyCode> heldBefore = new HashSet<KeyCode>();
 
         /// <summary>The host holds a key down for the current frame.</summary>
         public static void Hold(KeyCode key)
@@ -110,9 +122,10 @@ namespace UnityEngine
             held.Add(key);
         }
 
-        public static bool GetKey(KeyCode key)
+        /// <summary>True in the frame the key goes down: held now, not in the frame before.</summary>
+        public static bool GetKeyDown(KeyCode key)
         {
-            return held.Contains(key);
+            return held.Contains(key) && !heldBefore.Contains(key);
         }
     }
 

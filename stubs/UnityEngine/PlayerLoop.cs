@@ -54,6 +54,8 @@ namespace UnityEngine
             s_quitRequested = false;
             HasQuit = false;
             Input.held.Clear();
+            Input.heldBefore.Clear();
+            Screen.pending = null;
         }
 
         public static IEnumerable<GameObject> SceneObjects
@@ -129,7 +131,10 @@ namespace UnityEngine
                 DestroyNow(obj);
             }
             s_toDestroy.Clear();
+            Input.heldBefore.Clear();
+            Input.heldBefore.UnionWith(Input.held);
             Input.held.Clear();
+            Screen.EndFrame();
 
             if (s_quitRequested)
             {
@@ -254,7 +259,11 @@ namespace UnityEngine
             }
             try
             {
-                method.Invoke(target, null);
+                // A message that returns IEnumerator, such as Start, runs as a coroutine.
+                if (method.Invoke(target, null) is IEnumerator routine)
+                {
+                    StartCoroutine((MonoBehaviour)target, routine);
+                }
             }
             catch (TargetInvocationException ex)
             {

@@ -117,7 +117,8 @@ public class LibraryTests
         {
             Log.Write(LogLevel.ERROR, "bad {0}", 1);
             Log.Write("debug {0}", 2);
-            Assert.Contains("Error: bad 1\ndebug 2\n", host.Output);
+            Log.Except(new Exception("boom"));
+            Assert.Contains("Error: bad 1\ndebug 2\nError:  [EXCEPT]: boom", host.Output);
             Assert.False(Directory.Exists(Path.Combine(host.Persistent, "logs")));
         }
     }

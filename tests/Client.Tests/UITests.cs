@@ -52,6 +52,10 @@ public class UITests
 
         text.Text = "12";
         Assert.Equal(0, Fill(text, out uvs, out cols).size);
+
+        Material other = new Material(Shader.Find("Unlit/Transparent Colored"));
+        text.material = other;
+        Assert.Same(other, text.material);
     }
 
     private class ApproxComparer : System.Collections.Generic.IEqualityComparer<(float, float)>
@@ -95,6 +99,15 @@ public class UITests
         PlayerLoop.RunFrame();
         Assert.Equal(3001, renderer.sharedMaterial.renderQueue);
         Assert.False(queue.enabled);
+
+        widget.drawCall = null;
+        queue.enabled = true;
+        PlayerLoop.RunFrame();
+        Assert.True(queue.enabled);
+        widget.drawCall = new GameObject("later").AddComponent<UIDrawCall>();
+        PlayerLoop.RunFrame();
+        Assert.Equal(1, renderer.sharedMaterial.renderQueue);
+        Assert.False(queue.enabled);
     }
 
     [Fact]
@@ -129,6 +142,23 @@ public class UITests
             GameEntry.CameraScale = 1.5f;
             UITexture background = PlayerLoop.SceneObjects.Single(go => go.name == "loadscenebg").GetComponent<UITexture>();
             Assert.Equal((1440, 1080), (background.width, background.height));
+        }
+    }
+
+    [Fact]
+    public void GameEntryFitsTheResolutionItSwitchesToOnceSwitched()
+    {
+        using (Host host = new Host())
+        {
+            Screen.width = 1440;
+            GameEntry entry = host.Start();
+            entry.AdaptiveType = 1;
+            Assert.True(host.RunUntil(() => TinyUIManager.Instance != null && TinyUIManager.Instance.Startup));
+            Assert.Equal((1280, 720), (Screen.width, Screen.height));
+            Assert.Equal(1f, entry.UICamera.orthographicSize);
+            UIWidget full = new GameObject("full").AddComponent<UIWidget>();
+            entry.AdaptiveFullScreenUI(full);
+            Assert.Equal((1280, 720), (full.width, full.height));
         }
     }
 
@@ -182,6 +212,12 @@ public class UITests
             PlayerLoop.Run(null, 2.5);
             Assert.Equal(1, calls);
             Assert.False(tip.activeSelf);
+
+            TLoadingUI loading = PlayerLoop.SceneObjects.Single(go => go.name == "S_LoadScene").GetComponent<TLoadingUI>();
+            loading.Hide();
+            loading.Show();
+            loading.SetProgress(0.5f, "again");
+            Assert.Equal("again", host.Label("S_LoadScene/LoadPanel/progress"));
 
             TinyUIManager manager = TinyUIManager.Instance;
             manager.Hide();

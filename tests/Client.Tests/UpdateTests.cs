@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -138,6 +139,37 @@ public class UpdateTests
             }
         }) { IsBackground = true }.Start();
         return listener;
+    }
+
+    [Fact]
+    public void QuittingDuringADownloadWaitsForItsThreadToStop()
+    {
+        using (Host host = new Host())
+        {
+            host.Publish();
+            bool stalled = false;
+            Action<HttpListenerContext> file = c =>
+            {
+                byte[] body = File.ReadAllBytes(host.ServerRoot + c.Request.Url.AbsolutePath);
+                c.Response.ContentLength64 = body.Length;
+                c.Response.OutputStream.Write(body, 0, body.Length);
+            };
+            host.Server = Host.Answer(host.Port, file, file, c =>
+            {
+                c.Response.ContentLength64 = 2;
+                c.Response.OutputStream.Write(new byte[1], 0, 1);
+                c.Response.OutputStream.Flush();
+                stalled = true;
+                Thread.Sleep(500);
+                c.Response.OutputStream.Write(new byte[1], 0, 1);
+            });
+            host.Start();
+            Assert.True(host.RunUntil(() => stalled && HttpLoader.Instance.Working));
+
+            Application.Quit();
+            PlayerLoop.RunFrame();
+            Assert.False(HttpLoader.Instance.Working);
+        }
     }
 
     [Theory]
