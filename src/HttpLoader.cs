@@ -341,7 +341,16 @@ public class HttpLoader
             return ELoadState.HS_SUCCESS;
         }
 
-        int totalLen = GetFileLength(task._url);
+        int totalLen = 0;
+        try
+        {
+            totalLen = GetFileLength(task._url);
+        }
+        catch (WebException ex)
+        {
+            // A missing file or an unreachable server fails the download like an unknown size.
+            Log.Write(ex.Message);
+        }
         // ContentLength is -1 when the server sends no length, so this also rejects unknown sizes.
         if (totalLen <= 0)
         {
@@ -398,7 +407,16 @@ public class HttpLoader
                     return ELoadState.HS_TIMEOUT;
                 }
             }
-            readCount = s.Read(buffer, bytesPos, buffer.Length - bytesPos);
+            try
+            {
+                readCount = s.Read(buffer, bytesPos, buffer.Length - bytesPos);
+            }
+            catch (Exception ex)
+            {
+                // A connection lost mid-file ends the stream early.
+                Log.Write(ex.Message);
+                readCount = 0;
+            }
             if (readCount == 0)
             {
                 // The stream has ended; ending it short of the length fails the download.
@@ -569,7 +587,16 @@ public class HttpLoader
                         return ELoadState.HS_TIMEOUT;
                     }
                 }
-                readCount = s.Read(bytes, bytesPos, bytes.Length - bytesPos);
+                try
+                {
+                    readCount = s.Read(bytes, bytesPos, bytes.Length - bytesPos);
+                }
+                catch (Exception ex)
+                {
+                    // A connection lost mid-file ends the stream early, so the file is tried again.
+                    Log.Write(ex.Message);
+                    readCount = 0;
+                }
                 if (readCount == 0)
                 {
                     break;

@@ -71,6 +71,24 @@ public class HttpLoaderTests : IDisposable
     }
 
     [Fact]
+    public void QueueTriesAFileAgainWhenItsConnectionDropsMidway()
+    {
+        byte[] whole = Enumerable.Range(0, 6000).Select(i => (byte)i).ToArray();
+        _host.Server = Host.Answer(_host.Port, c =>
+        {
+            c.Response.ContentLength64 = whole.Length;
+            c.Response.OutputStream.Write(whole, 0, 3000);
+            c.Response.Abort();
+        }, c => Send(c, whole));
+        Queue<HttpTask> queue = new Queue<HttpTask>();
+        queue.Enqueue(new HttpTask(Url("big.bin"), "big.bin", 0));
+
+        new HttpLoader().Download(queue, Record);
+        Assert.Equal(new[] { "HS_COMPLETED big.bin 6000" }, Reports(1));
+        Assert.Equal(whole, File.ReadAllBytes(MobileUtil.DataPath + "big.bin"));
+    }
+
+    [Fact]
     public void QueueSkipsAFileWithTheChecksumAndStopsAtAMissingOne()
     {
         _host.Server = ResourceServer.Serve(_files, _host.Port);

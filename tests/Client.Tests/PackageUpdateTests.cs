@@ -28,6 +28,23 @@ public class PackageUpdateTests
     }
 
     [Fact]
+    public void APackageMissingOnTheServerEndsInTheExitOnlyBox()
+    {
+        using (Host host = new Host(RuntimePlatform.Android))
+        {
+            host.Publish("1.0.13.0");
+            File.Delete(host.Published + "APK/1.0.13.0.apk");
+            host.Serve();
+            host.Start();
+            Assert.True(host.RunUntil(() => host.Showing(StringTable.STR_39)));
+
+            Program.Command("click confirmbtn");
+            Assert.True(host.RunUntil(() => host.Label("S_MessageBoxWithNoCancle/panel/tipslab") == StringTable.STR_82));
+            Assert.False(File.Exists(Path.Combine(host.Data, "1.0.13.0.apk")));
+        }
+    }
+
+    [Fact]
     public void CancellingThePackagePromptQuits()
     {
         using (Host host = new Host())
