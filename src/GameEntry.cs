@@ -414,7 +414,8 @@ public class GameEntry : USingleton<GameEntry>
         if (HotUpdate && _updateState != EUpdateStatus.eUpdateFinish)
         {
             // wait for save updated file to PersistentDataPath thread finish: the stop ends each
-            // transfer at its next check. A second at most, so a thread that died cannot hold the quit.
+            // transfer at its next check. A second at most, so a thread that died cannot hold the
+            // quit.
             HttpLoader.Instance.Stop();
             int waitCount = 0;
             while (HttpLoader.Instance.Working && waitCount++ < 20)
