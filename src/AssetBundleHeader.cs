@@ -11,21 +11,21 @@ public struct FileHeader
     public int size;          // File Size
     public int typeCount;     // file count
 
-    public void Save(Stream steam)
+    public void Save(Stream stream)
     {
-        FileHelper.WriteString(steam, name);
-        FileHelper.WriteInt(steam, size);
-        FileHelper.WriteInt(steam, typeCount);
+        FileHelper.WriteString(stream, name);
+        FileHelper.WriteInt(stream, size);
+        FileHelper.WriteInt(stream, typeCount);
     }
 
     /// <summary>
     /// bytes is a shared scratch buffer for the name and may be replaced by a larger one.
     /// </summary>
-    public void Load(Stream steam, ref byte[] bytes)
+    public void Load(Stream stream, ref byte[] bytes)
     {
-        name = FileHelper.ReadString(steam, ref bytes);
-        size = FileHelper.ReadInt(steam);
-        typeCount = FileHelper.ReadInt(steam);
+        name = FileHelper.ReadString(stream, ref bytes);
+        size = FileHelper.ReadInt(stream);
+        typeCount = FileHelper.ReadInt(stream);
     }
 }
 
@@ -35,18 +35,18 @@ public struct TypeHeader
 	public int size;			// File Size
 	public int assetCount;		// asset count
 
-	public void Save(Stream steam)
+	public void Save(Stream stream)
 	{
-		FileHelper.WriteString(steam, name);
-        FileHelper.WriteInt(steam, size);
-		FileHelper.WriteInt(steam, assetCount);
+		FileHelper.WriteString(stream, name);
+        FileHelper.WriteInt(stream, size);
+		FileHelper.WriteInt(stream, assetCount);
 	}
 
-	public void Load(Stream steam, ref byte[] bytes)
+	public void Load(Stream stream, ref byte[] bytes)
 	{
-		name = FileHelper.ReadString(steam, ref bytes);
-		size = FileHelper.ReadInt(steam);
-		assetCount = FileHelper.ReadInt(steam);
+		name = FileHelper.ReadString(stream, ref bytes);
+		size = FileHelper.ReadInt(stream);
+		assetCount = FileHelper.ReadInt(stream);
 	}
 }
 
@@ -61,27 +61,27 @@ public class AssetHeaderFile
     /// <summary>
     /// Fills the caller's header through ref and also returns a copy of it.
     /// </summary>
-    static public FileHeader LoadFileHeader(Stream steam, ref FileHeader header)
+    static public FileHeader LoadFileHeader(Stream stream, ref FileHeader header)
     {
-        header.Load(steam, ref bytes);
+        header.Load(stream, ref bytes);
         return header;
     }
 
-	static public TypeHeader LoadTypeHeader(Stream steam, ref TypeHeader header)
+	static public TypeHeader LoadTypeHeader(Stream stream, ref TypeHeader header)
 	{
-		header.Load(steam, ref bytes);
+		header.Load(stream, ref bytes);
 		return header;
 	}
 
-    static public AssetHeader LoadAssetHeader(Stream steam, ref AssetHeader header)
+    static public AssetHeader LoadAssetHeader(Stream stream, ref AssetHeader header)
     {
-		header.Load(steam, ref bytes);
+		header.Load(stream, ref bytes);
 		return header;
     }
 
-	static public DepHeader LoadDepHeader(Stream steam, ref DepHeader header)
+	static public DepHeader LoadDepHeader(Stream stream, ref DepHeader header)
 	{
-		header.Load(steam, ref bytes);
+		header.Load(stream, ref bytes);
 		return header;
 	}
 

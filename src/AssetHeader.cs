@@ -8,25 +8,25 @@ public struct AssetHeader
     public int totalSize;
     public int depCount;
 
-    public void Save(Stream steam)
+    public void Save(Stream stream)
     {
-        FileHelper.WriteString(steam, name);
-        FileHelper.WriteInt(steam, id);
-        FileHelper.WriteInt(steam, size);
-        FileHelper.WriteInt(steam, totalSize);
-        FileHelper.WriteInt(steam, depCount);
+        FileHelper.WriteString(stream, name);
+        FileHelper.WriteInt(stream, id);
+        FileHelper.WriteInt(stream, size);
+        FileHelper.WriteInt(stream, totalSize);
+        FileHelper.WriteInt(stream, depCount);
     }
 
     /// <summary>
     /// Fields are read in exactly the order Save writes them. Reorder both together, or existing
     /// pack files will be misread.
     /// </summary>
-    public void Load(Stream steam, ref byte[] bytes)
+    public void Load(Stream stream, ref byte[] bytes)
     {
-        name = FileHelper.ReadString(steam, ref bytes);
-        id = FileHelper.ReadInt(steam);
-        size = FileHelper.ReadInt(steam);
-        totalSize = FileHelper.ReadInt(steam);
-        depCount = FileHelper.ReadInt(steam);
+        name = FileHelper.ReadString(stream, ref bytes);
+        id = FileHelper.ReadInt(stream);
+        size = FileHelper.ReadInt(stream);
+        totalSize = FileHelper.ReadInt(stream);
+        depCount = FileHelper.ReadInt(stream);
     }
 }

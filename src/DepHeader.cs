@@ -5,18 +5,18 @@ public struct DepHeader
     public string id;
     public int size;
 
-    public void Save(Stream steam)
+    public void Save(Stream stream)
     {
-        FileHelper.WriteString(steam, id);
-        FileHelper.WriteInt(steam, size);
+        FileHelper.WriteString(stream, id);
+        FileHelper.WriteInt(stream, size);
     }
 
     /// <summary>
     /// This must mirror Save's order: the id string, then the size.
     /// </summary>
-    public void Load(Stream steam, ref byte[] bytes)
+    public void Load(Stream stream, ref byte[] bytes)
     {
-        id = FileHelper.ReadString(steam, ref bytes);
-        size = FileHelper.ReadInt(steam);
+        id = FileHelper.ReadString(stream, ref bytes);
+        size = FileHelper.ReadInt(stream);
     }
 }
