@@ -70,8 +70,7 @@ public class MeshText : UIWidget {
 
     public override Shader shader {
         get {
-            Shader shader = Shader.Find("Unlit/Transparent Colored");
-            return shader;
+            return Shader.Find("Unlit/Transparent Colored");
         }
         set { }
     }
@@ -97,14 +96,14 @@ public class MeshText : UIWidget {
             return;
 
         int len = Text.Length;
-        float y = mXfloat;
+        float spacing = mXfloat;
 
         Vector3[] vertices = new Vector3[len << 2];
         Vector2[] uvs = new Vector2[vertices.Length];
         Texture tex = uiAtlas.texture;
-        Color32[] colss = new Color32[vertices.Length];
+        Color32[] colors = new Color32[vertices.Length];
         int top = 0;
-        int k = 0;
+        int quadCount = 0;
         float x = 0;
         float w = 1;
         for (int i = 0; i < vertices.Length; i += 4) {
@@ -112,14 +111,14 @@ public class MeshText : UIWidget {
             // sprite heights.
             top = (i + 1) % 2;
 
-            string tmp = string.Empty;
+            string spriteName = string.Empty;
             if (TextType != string.Empty) {
-                tmp = TextType + Text[i / 4];
+                spriteName = TextType + Text[i / 4];
             } else {
-                tmp = Text[i / 4] + "";
+                spriteName = Text[i / 4] + "";
             }
 
-            UISpriteData sprite = uiAtlas.GetSprite(tmp);
+            UISpriteData sprite = uiAtlas.GetSprite(spriteName);
             // A missing sprite ends the fill before anything is appended, so the whole text draws
             // nothing.
             if (sprite == null) {
@@ -132,14 +131,14 @@ public class MeshText : UIWidget {
             w = spriteWidth * 1f / spriteHeight;
 
             if (i == 0) {
-                k = vertices.Length >> 2;
+                quadCount = vertices.Length >> 2;
                 // Centres the row in units of the first sprite's height, assuming every glyph has
                 // its width. Example: width 20, height 40, spacing 0 and 3 characters give x =
                 // -0.75, scaled to -30, so the row spans -30 to 30.
-                x = (x - (spriteWidth - y) * k * (1f / spriteHeight)) / 2;
+                x = (x - (spriteWidth - spacing) * quadCount * (1f / spriteHeight)) / 2;
             } else {
                 // A positive Xfloat pulls each later glyph left, tightening the spacing.
-                x -= y * (1f / spriteHeight);
+                x -= spacing * (1f / spriteHeight);
             }
 
             // Corners go top-left, bottom-left, bottom-right, top-right, and the uvs below follow
@@ -152,10 +151,10 @@ public class MeshText : UIWidget {
             vertices[i + 2] = new Vector3(x, top - 1) * spriteHeight;
             vertices[i + 3] = new Vector3(x, top) * spriteHeight;
 
-            colss[i] = color;
-            colss[i + 1] = color;
-            colss[i + 2] = color;
-            colss[i + 3] = color;
+            colors[i] = color;
+            colors[i + 1] = color;
+            colors[i + 2] = color;
+            colors[i + 3] = color;
 
             Rect uv = new Rect(
                 sprite.x + sprite.borderLeft,
@@ -176,8 +175,8 @@ public class MeshText : UIWidget {
         for (int i = 0; i < uvs.Length; i++) {
             uvlist.Add(uvs[i]);
         }
-        for (int i = 0; i < colss.Length; i++) {
-            cols.Add(colss[i]);
+        for (int i = 0; i < colors.Length; i++) {
+            cols.Add(colors[i]);
         }
     }
 }
