@@ -7,8 +7,8 @@ public class TMessageBox : MonoBehaviour
     public UILabel LabelCancel;
     public UIButton ButtonConfirm;
     public UIButton ButtonCancel;
-    private object arg1;
-    private object arg2;
+    private object _onConfirm;
+    private object _onCancel;
     private object arg5;
     private bool _noCancel;
 
@@ -46,52 +46,44 @@ public class TMessageBox : MonoBehaviour
     /// 参数3，内容 string             
     /// 参数4：按钮名称              
     /// </summary>
-    public void MessageBox(object arg1, object arg2, object arg3, object arg4 = null, object arg5 = null)
+    public void MessageBox(object onConfirm, object onCancel, object content, object confirmText = null, object arg5 = null)
     {
-        UIEventListener uiEvent1 = null;
-        UIEventListener uiEvent2 = null;
-
-        UIEventListener.VoidDelegate ui1 = null;
-        UIEventListener.VoidDelegate ui2 = null;
-        uiEvent1 = UIEventListener.Get(ButtonConfirm.gameObject);
-        if (this.arg1 != null)
+        UIEventListener confirmEvent = UIEventListener.Get(ButtonConfirm.gameObject);
+        UIEventListener cancelEvent = null;
+        if (_onConfirm != null)
         {
-            UIEventListener.VoidDelegate handler = this.arg1 as UIEventListener.VoidDelegate;
-            uiEvent1.onClick -= handler;
+            confirmEvent.onClick -= _onConfirm as UIEventListener.VoidDelegate;
         }
 
         if (!_noCancel)
         {
 
-            uiEvent2 = UIEventListener.Get(ButtonCancel.gameObject);
+            cancelEvent = UIEventListener.Get(ButtonCancel.gameObject);
             LabelCancel.text = StringTable.STR_5;
         }
-        if (this.arg2 != null && uiEvent2 != null)
+        if (_onCancel != null && cancelEvent != null)
         {
-            UIEventListener.VoidDelegate handler = this.arg2 as UIEventListener.VoidDelegate;
-            uiEvent2.onClick -= handler;
+            cancelEvent.onClick -= _onCancel as UIEventListener.VoidDelegate;
         }
-        if (arg1 != null && uiEvent1 != null)
+        if (onConfirm != null && confirmEvent != null)
         {
-            ui1 = arg1 as UIEventListener.VoidDelegate;
-            uiEvent1.onClick += ui1;
+            confirmEvent.onClick += onConfirm as UIEventListener.VoidDelegate;
         }
 
-        if (arg2 != null && uiEvent2 != null)
+        if (onCancel != null && cancelEvent != null)
         {
-            ui2 = arg2 as UIEventListener.VoidDelegate;
-            uiEvent2.onClick += ui2;
+            cancelEvent.onClick += onCancel as UIEventListener.VoidDelegate;
         }
 
 
 
-        this.arg1 = arg1;
-        this.arg2 = arg2;
+        _onConfirm = onConfirm;
+        _onCancel = onCancel;
         this.arg5 = arg5;
-        LabelContent.text = (string)arg3;
+        LabelContent.text = (string)content;
 
-        if (arg4 != null)
-            LabelConfirm.text = (string)arg4;
+        if (confirmText != null)
+            LabelConfirm.text = (string)confirmText;
         else
             LabelConfirm.text = StringTable.STR_4;
     }

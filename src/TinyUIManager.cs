@@ -124,20 +124,20 @@ public class TinyUIManager : MonoBehaviour {
     {
         string startURL = UpdateManager.Instance.GetLocalAssetPath(StartupAsset);
         Log.Write(LogLevel.INFO, "Load startup   {0}", startURL);
-        WWW _www = new WWW(startURL);
-        while (!_www.isDone)
+        WWW www = new WWW(startURL);
+        while (!www.isDone)
         {
             yield return null;
         }
-        if(!string.IsNullOrEmpty(_www.error))
+        if(!string.IsNullOrEmpty(www.error))
         {           
             Log.Write(LogLevel.ERROR, "can't load startup asset: {0}", startURL);
-            _www.Dispose();
-            _www = null;
+            www.Dispose();
+            www = null;
             yield break;
         }
 
-        if (!OnLoadStartupAsset(_www.assetBundle))
+        if (!OnLoadStartupAsset(www.assetBundle))
         {
             // The screens the first bundle built are built again from the fallback copy.
             foreach (GameObject built in new GameObject[] { _loadingGO, _waittipGO, _messageboxGO, _messageboxNoGO })
@@ -147,32 +147,32 @@ public class TinyUIManager : MonoBehaviour {
                     Destroy(built);
                 }
             }
-            if (null != _www.assetBundle)
+            if (null != www.assetBundle)
             {
-                _www.assetBundle.Unload(false);
+                www.assetBundle.Unload(false);
             }
-            _www.Dispose();
-            _www = null;
+            www.Dispose();
+            www = null;
             startURL = MobileUtil.StreamingAssets + StartupAsset;
             Log.Write(LogLevel.INFO, "Load startup   {0}", startURL);
-            _www = new WWW(startURL);
-            while (!_www.isDone)
+            www = new WWW(startURL);
+            while (!www.isDone)
             {
                 yield return null;
             }
-            if (!string.IsNullOrEmpty(_www.error))
+            if (!string.IsNullOrEmpty(www.error))
             {
                 Log.Write(LogLevel.ERROR, "reload startup asset error: {0}", startURL);
-                _www.Dispose();
-                _www = null;
+                www.Dispose();
+                www = null;
                 yield break;
             }
-            OnLoadStartupAsset(_www.assetBundle);
+            OnLoadStartupAsset(www.assetBundle);
         }
-        if (null != _www)
+        if (null != www)
         {
-            _www.Dispose();
-            _www = null;
+            www.Dispose();
+            www = null;
         }
     }
 
@@ -195,7 +195,7 @@ public class TinyUIManager : MonoBehaviour {
             // false.
             goto _End;
         }
-        _loadingGO = Instantiate(loadGO as GameObject, _parentTF, (loadGO as GameObject).transform.localPosition, (loadGO as GameObject).transform.localRotation.eulerAngles)as GameObject;
+        _loadingGO = Instantiate(loadGO, _parentTF, loadGO.transform.localPosition, loadGO.transform.localRotation.eulerAngles);
         if(null == _loadingGO)
         {
             Log.Write(LogLevel.ERROR, "Instantiate LoadingPrefab failure.");
@@ -216,7 +216,7 @@ public class TinyUIManager : MonoBehaviour {
             Log.Write(LogLevel.ERROR, "load WaitTipPrefab failure.");
             goto _End;
         }
-        _waittipGO = Instantiate(loadGO as GameObject, _parentTF, (loadGO as GameObject).transform.localPosition, (loadGO as GameObject).transform.localRotation.eulerAngles)as GameObject;
+        _waittipGO = Instantiate(loadGO, _parentTF, loadGO.transform.localPosition, loadGO.transform.localRotation.eulerAngles);
         if (null == _waittipGO)
         {
             Log.Write(LogLevel.ERROR, "Instantiate WaitTipPrefab failure.");
@@ -236,7 +236,7 @@ public class TinyUIManager : MonoBehaviour {
             Log.Write(LogLevel.ERROR, "load MessageBoxPrefab failure.");
             goto _End;
         }
-        _messageboxGO = Instantiate(loadGO as GameObject, _parentTF, (loadGO as GameObject).transform.localPosition, (loadGO as GameObject).transform.localRotation.eulerAngles) as GameObject;
+        _messageboxGO = Instantiate(loadGO, _parentTF, loadGO.transform.localPosition, loadGO.transform.localRotation.eulerAngles);
         if (null == _messageboxGO)
         {
             Log.Write(LogLevel.ERROR, "Instantiate MessageBoxPrefab failure.");
@@ -256,7 +256,7 @@ public class TinyUIManager : MonoBehaviour {
             Log.Write(LogLevel.ERROR, "load MessageboxNoCancel failure.");
             goto _End;
         }
-        _messageboxNoGO = Instantiate(loadGO as GameObject, _parentTF, (loadGO as GameObject).transform.localPosition, (loadGO as GameObject).transform.localRotation.eulerAngles) as GameObject;
+        _messageboxNoGO = Instantiate(loadGO, _parentTF, loadGO.transform.localPosition, loadGO.transform.localRotation.eulerAngles);
         if(null == _messageboxNoGO)
         {
             Log.Write(LogLevel.ERROR, "Instantiate MessageboxNoCancel failure.");
@@ -285,18 +285,18 @@ public class TinyUIManager : MonoBehaviour {
     /// Copies the name so the instance lacks Unity's "(Clone)" suffix. The parent is set first, so
     /// position and rotation are taken as local to it. A null original returns null.
     /// </summary>
-    public GameObject Instantiate(GameObject original, Transform parent, Vector3 localPosition, Vector3 localRocation)
+    public GameObject Instantiate(GameObject original, Transform parent, Vector3 localPosition, Vector3 localRotation)
     {
         if(null == original)
         {
             return null;
         }
-        GameObject _go = Instantiate(original) as GameObject;
-        _go.name = original.name;
-        _go.transform.parent = parent;
-        _go.transform.localPosition = localPosition;        
-        _go.transform.localRotation = Quaternion.Euler(localRocation);
-        return _go;
+        GameObject go = Instantiate(original) as GameObject;
+        go.name = original.name;
+        go.transform.parent = parent;
+        go.transform.localPosition = localPosition;        
+        go.transform.localRotation = Quaternion.Euler(localRotation);
+        return go;
     }
 
     /// <summary>
@@ -351,7 +351,7 @@ public class TinyUIManager : MonoBehaviour {
 		}
 	}
 
-    public void ShowMessageBox(object arg1, object arg2, object arg3, object arg4=null, object arg5=null) 
+    public void ShowMessageBox(object onConfirm, object onCancel, object content, object confirmText=null, object arg5=null) 
     {
         if (null == _messageboxUI)
         {
@@ -365,11 +365,11 @@ public class TinyUIManager : MonoBehaviour {
             _messageboxUI.Init(false);
             _initMessagebox = true;
         }
-        _messageboxUI.MessageBox(arg1, arg2, arg3, arg4, arg5);
+        _messageboxUI.MessageBox(onConfirm, onCancel, content, confirmText, arg5);
         _messageboxUI.Show();
     }
 
-    public void ShowMessageBoxNoCancel(object arg1, object arg2, object arg3)
+    public void ShowMessageBoxNoCancel(object onConfirm, object onCancel, object content)
     {
         if (null == _messageboxNoUI)
         {
@@ -381,7 +381,7 @@ public class TinyUIManager : MonoBehaviour {
             _messageboxNoUI.Init(true);
             _initMessageboxNo = true;
         }
-        _messageboxNoUI.MessageBox(arg1, arg2, arg3, null, null);
+        _messageboxNoUI.MessageBox(onConfirm, onCancel, content, null, null);
         _messageboxNoUI.Show();
     }
     
