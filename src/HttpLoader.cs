@@ -231,10 +231,10 @@ public class HttpLoader
     public int GetFileLength(string szUrl)
     {
         WebRequest request = WebRequest.Create(szUrl);
-        WebResponse oRes = request.GetResponse();
+        WebResponse response = request.GetResponse();
         // Read before Close: the response object is disposed once closed.
-        int length = (int)oRes.ContentLength;
-        oRes.Close();
+        int length = (int)response.ContentLength;
+        response.Close();
 
         return length;
     }
@@ -288,11 +288,10 @@ public class HttpLoader
 
     public static Thread RunAsync(Action a)
     {
-        Action Tempaction = a;
         ThreadPool.QueueUserWorkItem(
         delegate(object state)
         {
-            Tempaction();
+            a();
         }, null);
         // Always returns null. The action runs on a thread-pool thread, so exceptions inside it
         // never reach the callers' catch blocks.
@@ -309,12 +308,12 @@ public class HttpLoader
 
         if (File.Exists(savePath))
         {
-            FileStream s1 = File.Open(savePath, FileMode.Open);
-            if (s1 != null)
+            FileStream cachedFile = File.Open(savePath, FileMode.Open);
+            if (cachedFile != null)
             {
-                byte[] bytes = new byte[s1.Length];
-                s1.Read(bytes, 0, (int)s1.Length);
-                s1.Close();
+                byte[] bytes = new byte[cachedFile.Length];
+                cachedFile.Read(bytes, 0, (int)cachedFile.Length);
+                cachedFile.Close();
 
                 uint crc = MobileUtil.GenCheckSum(bytes);
 
@@ -323,7 +322,7 @@ public class HttpLoader
                     // A cached file whose checksum matches is reported complete without any
                     // request. The url is passed in place of the save path, and the speed is three
                     // times the length.
-                    onCallback(ELoadState.HS_COMPLETED, task._url, task._url, bytes.Length, (int)bytes.Length * 3, (int)bytes.Length, task._checksum);
+                    onCallback(ELoadState.HS_COMPLETED, task._url, task._url, bytes.Length, bytes.Length * 3, bytes.Length, task._checksum);
                     return ELoadState.HS_SUCCESS;
                 }
                 else
@@ -358,10 +357,10 @@ public class HttpLoader
             return ELoadState.HS_FAILURE;
         }
         WebClient client = new WebClient();
-        Stream s = client.OpenRead(task._url);
-        if (!s.CanRead)
+        Stream webStream = client.OpenRead(task._url);
+        if (!webStream.CanRead)
         {
-            s.Close();
+            webStream.Close();
             client.Dispose();
             onCallback(ELoadState.HS_FAILURE, task._url, savePath, 0, 0, totalLen, task._checksum);
             return ELoadState.HS_FAILURE;
@@ -372,7 +371,7 @@ public class HttpLoader
         if (!System.IO.Directory.Exists(dir))
             System.IO.Directory.CreateDirectory(dir);
 
-        Stream stream = new FileStream(savePath, FileMode.OpenOrCreate);
+        Stream fileStream = new FileStream(savePath, FileMode.OpenOrCreate);
 
         int readCount = 0;
         int totalReadCnt = 0;
@@ -388,8 +387,8 @@ public class HttpLoader
         {
             if (_shouldStop)
             {
-                s.Close();
-                stream.Close();
+                webStream.Close();
+                fileStream.Close();
                 client.Dispose();
                 return ELoadState.HS_TIMEOUT;
             }
@@ -399,8 +398,8 @@ public class HttpLoader
                 // has closed for _timeout seconds, not after the total transfer time.
                 if (Environment.TickCount - prevTick > task._timeout * 1000)
                 {
-                    s.Close();
-                    stream.Close();
+                    webStream.Close();
+                    fileStream.Close();
                     client.Dispose();
                     System.IO.File.Delete(savePath);
                     onCallback(ELoadState.HS_TIMEOUT, task._url, savePath, 0, 0, 0, task._checksum);
@@ -409,7 +408,7 @@ public class HttpLoader
             }
             try
             {
-                readCount = s.Read(buffer, bytesPos, buffer.Length - bytesPos);
+                readCount = webStream.Read(buffer, bytesPos, buffer.Length - bytesPos);
             }
             catch (Exception ex)
             {
@@ -422,8 +421,8 @@ public class HttpLoader
                 // The stream has ended; ending it short of the length fails the download.
                 if (totalReadCnt < totalLen)
                 {
-                    s.Close();
-                    stream.Close();
+                    webStream.Close();
+                    fileStream.Close();
                     client.Dispose();
                     System.IO.File.Delete(savePath);
                     onCallback(ELoadState.HS_FAILURE, task._url, savePath, 0, 0, totalLen, task._checksum);
@@ -431,7 +430,7 @@ public class HttpLoader
                 }
                 break;
             }
-            stream.Write(buffer, bytesPos, readCount);
+            fileStream.Write(buffer, bytesPos, readCount);
             totalReadCnt += readCount;
             fileTrans += readCount;
             bytesPos += readCount;
@@ -443,19 +442,19 @@ public class HttpLoader
                 // 40,000 bytes in the window reports 80,000.
                 refreshSpeed = fileTrans * 2;
                 prevTick = Environment.TickCount;
-                onCallback(ELoadState.HS_LOADING, task._url, savePath, fileTrans, (int)refreshSpeed, totalLen, task._checksum);
+                onCallback(ELoadState.HS_LOADING, task._url, savePath, fileTrans, refreshSpeed, totalLen, task._checksum);
                 fileTrans = 0;
             }
         } while (totalReadCnt < totalLen);
-        stream.Flush();
-        stream.Close();
-        s.Close();
+        fileStream.Flush();
+        fileStream.Close();
+        webStream.Close();
         client.Dispose();
 
         // When the transfer ends before the first 500 ms window, the speed falls back to the
         // unreported bytes times 100. For example, 3,000 bytes gives 300,000.
         if (refreshSpeed <= 0) refreshSpeed = fileTrans * 100;
-        onCallback(ELoadState.HS_COMPLETED, task._url, savePath, fileTrans, (int)refreshSpeed, totalLen, task._checksum);
+        onCallback(ELoadState.HS_COMPLETED, task._url, savePath, fileTrans, refreshSpeed, totalLen, task._checksum);
         fileTrans = 0;
         return ELoadState.HS_SUCCESS;
     }
@@ -470,18 +469,18 @@ public class HttpLoader
 
         if (File.Exists(savePath))
         {
-            FileStream s1 = File.Open(savePath, FileMode.Open);
-            if (s1 != null)
+            FileStream cachedFile = File.Open(savePath, FileMode.Open);
+            if (cachedFile != null)
             {
-                byte[] bytes = new byte[s1.Length];
-                s1.Read(bytes, 0, (int)s1.Length);
-                s1.Close();
+                byte[] bytes = new byte[cachedFile.Length];
+                cachedFile.Read(bytes, 0, (int)cachedFile.Length);
+                cachedFile.Close();
 
                 uint crc = MobileUtil.GenCheckSum(bytes);
 
                 if (crc == task._checksum)
                 {
-                    onCallback(ELoadState.HS_COMPLETED, task._url, task._url, bytes.Length, (int)bytes.Length * 3, (int)bytes.Length, task._checksum);
+                    onCallback(ELoadState.HS_COMPLETED, task._url, task._url, bytes.Length, bytes.Length * 3, bytes.Length, task._checksum);
                     return ELoadState.HS_SUCCESS;
                 }
                 else
@@ -560,9 +559,9 @@ public class HttpLoader
             refreshSpeed = 0f;
             totalReadCnt = 0;
             totalLen = (int)response.ContentLength;
-            Stream s = ret.GetResponseStream();
+            Stream webStream = ret.GetResponseStream();
             // OpenOrCreate does not truncate, so each attempt writes over the file from offset 0.
-            Stream stream = new FileStream(savePath, FileMode.OpenOrCreate);
+            Stream fileStream = new FileStream(savePath, FileMode.OpenOrCreate);
 
             int readCount = 0;
             int bytesPos = 0;
@@ -572,16 +571,16 @@ public class HttpLoader
             {
                 if (_shouldStop)
                 {
-                    s.Close();
-					stream.Close();
+                    webStream.Close();
+					fileStream.Close();
 					return ELoadState.HS_TIMEOUT;
 				}
                 if (task._timeout > 0)
                 {
                     if (Environment.TickCount - prevTick > task._timeout * 1000)
                     {
-                        s.Close();
-						stream.Close();
+                        webStream.Close();
+						fileStream.Close();
 						System.IO.File.Delete(savePath);
                         onCallback(ELoadState.HS_TIMEOUT, task._url, savePath, 0, 0, 0, task._checksum);
                         return ELoadState.HS_TIMEOUT;
@@ -589,7 +588,7 @@ public class HttpLoader
                 }
                 try
                 {
-                    readCount = s.Read(bytes, bytesPos, bytes.Length - bytesPos);
+                    readCount = webStream.Read(bytes, bytesPos, bytes.Length - bytesPos);
                 }
                 catch (Exception ex)
                 {
@@ -603,7 +602,7 @@ public class HttpLoader
                 }
                 else
                 {
-                    stream.Write(bytes, bytesPos, readCount);
+                    fileStream.Write(bytes, bytesPos, readCount);
                     totalReadCnt += readCount;
                     fileTrans += readCount;
                     bytesPos += readCount;
@@ -615,14 +614,14 @@ public class HttpLoader
                     {
                         refreshSpeed = fileTrans * 2;
                         prevTick = Environment.TickCount;
-                        onCallback(ELoadState.HS_LOADING, task._url, savePath, fileTrans, (int)refreshSpeed, totalLen, task._checksum);
+                        onCallback(ELoadState.HS_LOADING, task._url, savePath, fileTrans, refreshSpeed, totalLen, task._checksum);
                         fileTrans = 0;
                     }
                 }
             } while (totalReadCnt < totalLen);
 
-            s.Close();
-            stream.Close();
+            webStream.Close();
+            fileStream.Close();
             // Only an exact byte count ends the retries. A stream that ends early is tried again.
             if (totalReadCnt == totalLen)
             {
@@ -655,7 +654,7 @@ public class HttpLoader
             return ELoadState.HS_FAILURE;
         }
         // The final report passes the bytes received as the total length.
-        onCallback(ELoadState.HS_COMPLETED, task._url, savePath, fileTrans, (int)refreshSpeed, totalReadCnt, task._checksum);
+        onCallback(ELoadState.HS_COMPLETED, task._url, savePath, fileTrans, refreshSpeed, totalReadCnt, task._checksum);
         fileTrans = 0;
         return ELoadState.HS_SUCCESS;
     }
@@ -743,7 +742,7 @@ public class HttpLoader
             {
                 refreshSpeed = processBytes * 2;
                 prevTick = Environment.TickCount;
-                onCallback(ELoadState.HS_LOADING, task._url, saveFile, processBytes, (int)refreshSpeed, (int)fileLength, task._checksum);
+                onCallback(ELoadState.HS_LOADING, task._url, saveFile, processBytes, refreshSpeed, (int)fileLength, task._checksum);
                 processBytes = 0;
             }
         } while (readTotal < fileLength);
@@ -769,7 +768,7 @@ public class HttpLoader
         // processBytes holds only the bytes since the last report, and the same times-100 fallback
         // applies when no report was made.
         if (refreshSpeed <= 0) refreshSpeed = processBytes * 100;
-        onCallback(ELoadState.HS_COMPLETED, task._url, saveFile, processBytes, (int)refreshSpeed, (int)fileLength, task._checksum);
+        onCallback(ELoadState.HS_COMPLETED, task._url, saveFile, processBytes, refreshSpeed, (int)fileLength, task._checksum);
         processBytes = 0;
         return ELoadState.HS_SUCCESS;
     }
