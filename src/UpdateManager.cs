@@ -250,7 +250,7 @@ public class UpdateManager
 
     private volatile bool _updateError = false;
 
-    private volatile bool _needUpdaeAPK = false;
+    private volatile bool _needUpdateAPK = false;
 	
 	private volatile bool _needUpdateAsset = false;
 
@@ -614,15 +614,15 @@ public class UpdateManager
 
         Log.Write(LogLevel.INFO, "get web " + serverPath);
 
-        int nTrtTime = 0;
+        int nTryTime = 0;
 
-        string serverMsr = string.Empty;
+        string serverMsg = string.Empty;
 
         string errorMsg = string.Empty;
 
-        while (nTrtTime <= 4)
+        while (nTryTime <= 4)
         {
-            nTrtTime++;
+            nTryTime++;
 
             WWW web = new WWW(serverPath);
 
@@ -633,9 +633,9 @@ public class UpdateManager
 
             if (web.error != null)
             {
-                Log.Write(LogLevel.ERROR, "get web site error:" + serverPath + "__web.error try time:" + nTrtTime.ToString());
+                Log.Write(LogLevel.ERROR, "get web site error:" + serverPath + "__web.error try time:" + nTryTime.ToString());
 
-                if (nTrtTime == 4)
+                if (nTryTime == 4)
                 {
                     errorMsg = web.error;
                 }
@@ -646,7 +646,7 @@ public class UpdateManager
             }
             else
             {
-                serverMsr = web.text;
+                serverMsg = web.text;
 
                 web.Dispose();
 
@@ -656,9 +656,9 @@ public class UpdateManager
             }
         }
 
-        if (serverMsr != string.Empty)
+        if (serverMsg != string.Empty)
         {
-            SetWebRootSite(serverMsr);
+            SetWebRootSite(serverMsg);
         }
         else
         {
@@ -694,7 +694,7 @@ public class UpdateManager
 
         bool updateApk = CompareVersion(_serverApkVersion, _internalApkVersion) > 0;
 
-        _needUpdaeAPK = updateApk;
+        _needUpdateAPK = updateApk;
 		
 		if(File.Exists(_apkDownloadPath))
 		{
@@ -710,7 +710,7 @@ public class UpdateManager
 
             TinyUIManager.Instance.ShowMessageBox((UIEventListener.VoidDelegate)OnUpdateAPK, (UIEventListener.VoidDelegate)OnCancel, StringTable.STR_39);
 
-            while (_needUpdaeAPK && !_updateError)
+            while (_needUpdateAPK && !_updateError)
             {
                 yield return new WaitForEndOfFrame();
             }
@@ -1041,46 +1041,46 @@ public class UpdateManager
         }
     }
 
-    private void SetWebRootSite(string item)
+    private void SetWebRootSite(string xml)
     {
         SecurityParser sp = new SecurityParser();
-        sp.LoadXml(item);
+        sp.LoadXml(xml);
         SecurityElement se = sp.ToXml();
 
         m_serverVersion.Remove(0, m_serverVersion.Length);
 
-        foreach (SecurityElement tc in se.Children)
+        foreach (SecurityElement item in se.Children)
         {
-            foreach (SecurityElement tcc in tc.Children)
+            foreach (SecurityElement field in item.Children)
             {
-                if (tcc.Tag == "AssetRoot")
+                if (field.Tag == "AssetRoot")
                 {
-                    WebSite_Root = tcc.Text;
+                    WebSite_Root = field.Text;
                     if (!WebSite_Root.EndsWith("/"))
                     {
                         WebSite_Root += "/";
                     }
                 }
-                else if (tcc.Tag == "apkVersion")
+                else if (field.Tag == "apkVersion")
                 {
-                    _serverApkVersion = tcc.Text;
+                    _serverApkVersion = field.Text;
                     m_serverVersion.Append("apkVersion:");
-                    m_serverVersion.Append(tcc.Text);
+                    m_serverVersion.Append(field.Text);
                     m_serverVersion.Append("\r\n");
                 }
-                else if (tcc.Tag == "assetVersion")
+                else if (field.Tag == "assetVersion")
                 {
-                    _serverAssetVersion = tcc.Text;
+                    _serverAssetVersion = field.Text;
                     m_serverVersion.Append("assetVersion:");
-                    m_serverVersion.Append(tcc.Text);
+                    m_serverVersion.Append(field.Text);
                     m_serverVersion.Append("\r\n");
                 }
-                else if (tcc.Tag == "assetChecksum")
+                else if (field.Tag == "assetChecksum")
                 {
-                    _serverVersionMD5 = tcc.Text;
+                    _serverVersionMD5 = field.Text;
 					
 					                m_serverVersion.Append("assetChecksum:");
-                    m_serverVersion.Append(tcc.Text);
+                    m_serverVersion.Append(field.Text);
                 }
             }
         }
@@ -1194,8 +1194,6 @@ public class UpdateManager
 
         string localPath = MobileUtil.DataPath;
 		
-		string localPath1 = MobileUtil.StreamingAssets;
-
         foreach (AssetItem item in serverFileList)
         {
             string path = localPath + item._relaPath;
@@ -1493,10 +1491,6 @@ public class UpdateManager
                 }
             }
         }
-		
-		stream = null;
-		
-		sb = null;
     }
 
     private void OnConfirmUpdate(GameObject go)
@@ -1535,7 +1529,7 @@ public class UpdateManager
 
         HttpTask task = new HttpTask(GetServerAssetPath(_currApkName, "APK"), _currApkName, checksum, EHttpFileType.HFT_APK);
 
-        task._minReadSize = 2 * 1024 * 1024;
+        task._minReadSize = 2 * MB;
 
         HttpLoader.Instance.ResetThreadStartFlag();
 
@@ -1586,18 +1580,18 @@ public class UpdateManager
             {
                 _updateTotalSize = nFilelength / (float)MB;
             }
-            _downloadedSize += fIncrement / (float)MB;
+            _downloadedSize += fIncrement / MB;
             _currProgress = _downloadedSize / _updateTotalSize;
             _downloadSpeed = (10 * fIncrement / KB);
         }
         else if (curState == ELoadState.HS_COMPLETED)
         {
             _downloadedCount++;
-            _downloadedSize += fIncrement / (float)MB;
+            _downloadedSize += fIncrement / MB;
             _currProgress = _downloadedSize / _updateTotalSize;
             _downloadSpeed = (10 * fIncrement / KB);
 
-            if (_downloadedCount == (int)_updateTotalCount)
+            if (_downloadedCount == _updateTotalCount)
             {
                 _downloadedSize = _updateTotalSize;
 
@@ -1607,7 +1601,7 @@ public class UpdateManager
                 }
                 else
                 {
-                    _needUpdaeAPK = false;
+                    _needUpdateAPK = false;
                 }
             }
 			Log.Write(LogLevel.INFO, szUrl);
