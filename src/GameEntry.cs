@@ -243,7 +243,7 @@ public class GameEntry : USingleton<GameEntry>
             return;
         }
         float STANDARD_UI_RATE = StandardSize.x / StandardSize.y;
-        float uiRate = (float)Screen.width / (float)Screen.height;
+        float uiRate = (float)Screen.width / Screen.height;
         if (uiRate < STANDARD_UI_RATE) 
         {
             float scale = STANDARD_UI_RATE / uiRate;
@@ -266,7 +266,7 @@ public class GameEntry : USingleton<GameEntry>
         {
             // Converts pixels to UI units: 1080 screen height with activeHeight 540 gives scale
             // 0.5, so 1920x1080 becomes 960x540.
-            scale = (float)_UIRoot.activeHeight / (float)Screen.height;
+            scale = (float)_UIRoot.activeHeight / Screen.height;
         }
         _realScreenWidth = Mathf.CeilToInt(Screen.width * scale);
         _realScreenHeight = Mathf.CeilToInt(Screen.height * scale);

@@ -247,8 +247,8 @@ public static class Log
                 // Builders come back from the free list still holding old text, so they are
                 // emptied first.
                 content.Remove(0, content.Length);
-                DateTime ti = DateTime.Now;
-                content.AppendFormat("[{0}:{1}:{2}:{3}][{4}]:", ti.Hour, ti.Minute, ti.Second, ti.Millisecond, LevelToString(level));
+                DateTime now = DateTime.Now;
+                content.AppendFormat("[{0}:{1}:{2}:{3}][{4}]:", now.Hour, now.Minute, now.Second, now.Millisecond, LevelToString(level));
                 content.Append(message);
                 m_waitWriteList.Enqueue(content);
             }
@@ -301,9 +301,7 @@ public static class Log
         {
             if (m_waitWriteList.Count > m_processQueue.Length)
             {
-                m_processQueue = null;
-                int ElemCount = m_waitWriteList.Count;
-                m_processQueue = new StringBuilder[ElemCount];
+                m_processQueue = new StringBuilder[m_waitWriteList.Count];
             }
 
             // Copies the pending lines under the data lock, so new logging only waits for this
