@@ -73,7 +73,7 @@ public class MobileUtil
 
     public static uint GetAppUsedMem()
     {
-        uint m_length = 0;
+        uint length = 0;
         if (Application.platform == RuntimePlatform.Android)
         {
         }
@@ -81,12 +81,12 @@ public class MobileUtil
         {
         }
 
-        return m_length;
+        return length;
     }
 
     public static long GetAvailableSize(string path)
     {
-        long m_length = 0;
+        long length = 0;
         if (Application.platform == RuntimePlatform.Android)
         {
         }
@@ -94,12 +94,12 @@ public class MobileUtil
         {
         }
 
-        return m_length;
+        return length;
     }
 
     public static long GetTotalSize(string path)
     {
-        long m_length = 0;
+        long length = 0;
         if (Application.platform == RuntimePlatform.Android)
         {
         }
@@ -107,7 +107,7 @@ public class MobileUtil
         {
         }
 
-        return m_length;
+        return length;
     }
 
     #endregion
@@ -317,7 +317,7 @@ public class MobileUtil
 
     static uint sdbm_hash(uint hash, byte c)
     {
-        return ((uint)c) + (hash << 6) + (hash << 16) - hash;
+        return c + (hash << 6) + (hash << 16) - hash;
     }
 
     public static uint GenCheckSum(byte[] content)

@@ -62,28 +62,28 @@ public class ModuleLoader : MonoBehaviour
 
             string sName = "Script_" + i.ToString();
             _url = UpdateManager.Instance.GetLocalAssetPath(sName + AssetExt, "Script");
-            WWW _www = new WWW(_url);
-            yield return _www;
+            WWW www = new WWW(_url);
+            yield return www;
 
-            if (!string.IsNullOrEmpty(_www.error))
+            if (!string.IsNullOrEmpty(www.error))
             {
                 Log.Write(LogLevel.ERROR, "can't load dll: {0}", _url);
-                Log.Write(LogLevel.ERROR, "error = " + _www.error);
-                _www.Dispose();
-				_www = null;
+                Log.Write(LogLevel.ERROR, "error = " + www.error);
+                www.Dispose();
+				www = null;
 				hasError = true;
             }
             else
             {
                 //请求目标AB资源
-				AssetBundle dllAB = _www.assetBundle;
+				AssetBundle dllAB = www.assetBundle;
 				TextAsset txtAsset = dllAB.mainAsset as TextAsset;
 				allFailure = false;
 				OnHotUpdate(txtAsset, _dllModules[i]);
                 //释放dll的ab资源(闪烁)
                 dllAB.Unload(true);
-                _www.Dispose();
-				_www = null;
+                www.Dispose();
+				www = null;
 				dllAB = null;
             }
         }
