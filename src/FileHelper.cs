@@ -100,9 +100,7 @@ public class FileHelper
         int high1 = stream.ReadByte();
         int high2 = stream.ReadByte();
         int high3 = stream.ReadByte();
-        int a = (high3 << 24) | (high2 << 16) | (high1 << 8) | low;
-
-        return a;
+        return (high3 << 24) | (high2 << 16) | (high1 << 8) | low;
     }
 
     /*

@@ -13,12 +13,11 @@ public class VersionString {
     {
         string[] verArray = verStr.Split('.');
         Log.Assert(verArray.Length == 4, "Error Version Format : " + verStr);
-        VersionString verObj = new VersionString {
+        return new VersionString {
             BigVersion = Int32.Parse(verArray[0]),
             MiddleVersion = Int32.Parse(verArray[1]),
             SmallVersion = Int32.Parse(verArray[2]),
             ResVersion = Int32.Parse(verArray[3])
 		};
-        return verObj;
     }
 }

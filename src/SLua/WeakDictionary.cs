@@ -45,11 +45,11 @@ namespace SLua
             get
             {
                 List<V> list = new List<V>();
-                foreach (K local in this._dict.Keys)
+                foreach (K key in this._dict.Keys)
                 {
                     // Collected entries are still listed here, as default(V) where V is a
                     // reference type.
-                    list.Add((V) this._dict[local].Target);
+                    list.Add((V) this._dict[key].Target);
                 }
                 return list;
             }
